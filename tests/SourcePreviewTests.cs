@@ -1,6 +1,5 @@
 namespace LumenCode.Core.Tests;
 
-using System;
 using Xunit;
 
 public class SourcePreviewTests
