@@ -33,8 +33,7 @@ public class SourcePreviewTests
 
     [Theory]
     [InlineData("a.PY", "x # c", "x \\cf5 # c\\cf1 ")]
-    [InlineData("a.py", "\"\"\"a \"b\" 'c'\"\"\"", "\\cf4 \"\"\"a \"b\" 'c'\"\"\"\\cf1 ")]
-    [InlineData("a.rb", "'''a ' b'''", "\\cf4 '''a ' b'''\\cf1 ")]
+    [InlineData("a.py", "\"\"\"a \"b\" c\"\"\" '''d ' e'''", "\\cf4 \"\"\"a \"b\" c\"\"\"\\cf1  \\cf4 '''d ' e'''\\cf1 ")]
     [InlineData("a.sh", "True False None Foo", "\\cf2 True\\cf1  \\cf2 False\\cf1  \\cf2 None\\cf1  \\cf3 Foo\\cf1 ")]
     [InlineData("a.php", "# a\n// b\n/* c */", "\\cf5 # a\\cf1 \\par\n\\cf5 // b\\cf1 \\par\n\\cf5 /* c */\\cf1 ")]
     [InlineData("a.svg", "<a x='1'><!-- c --></a>", "<a x=\\cf4 '1'\\cf1 >\\cf5 <!-- c -->\\cf1 </a>")]
