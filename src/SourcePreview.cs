@@ -3,7 +3,6 @@ namespace LumenCode.Core;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Linq;
 using System;
 
 public static class SourcePreview
